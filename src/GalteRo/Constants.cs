@@ -151,5 +151,19 @@ namespace GalteRo
             FileOpenError = 1,
             TransmissionError = 2
         }
+
+        // States of an online update, as UpdateProcess reports them
+        public enum EUpdateStatus
+        {
+            None = 0,
+            Downloading = 1,
+            Preparing = 2,
+            Installing = 3,
+            Success = 4,
+            DownloadError = 5,
+            PrepareError = 6,
+            InstallError = 7,
+            Forbidden = 8
+        }
     }
 }

@@ -572,6 +572,39 @@ namespace GalteRo
         }
 
         /// <summary>
+        /// Saves the username under the camera's IP address text, replacing an earlier one, and
+        /// writes the settings to disk. Nothing is saved when there is no camera at this index.
+        /// </summary>
+        public void saveDefaultUsername(int index, string username)
+        {
+            IPAddress camIP = Instance.getCamObjectForKey("cam_ipaddr", index) as System.Net.IPAddress;
+            if (camIP != null)
+            {
+                var dict = DictionaryExtension.parseToStringDictionary(Properties.Settings.Default.Usernames);
+                dict[camIP.ToString()] = username;
+
+                Properties.Settings.Default.Usernames = DictionaryExtension.stringDictionaryToString(dict);
+                Properties.Settings.Default.Save();
+            }
+        }
+
+        /// <summary>
+        /// Saves the password encrypted with the key that getDefaultPassword decrypts it with.
+        /// </summary>
+        public void saveDefaultPassword(int index, string password)
+        {
+            IPAddress camIP = Instance.getCamObjectForKey("cam_ipaddr", index) as System.Net.IPAddress;
+            if (camIP != null)
+            {
+                var dict = DictionaryExtension.parseToStringDictionary(Properties.Settings.Default.Passwords);
+                dict[camIP.ToString()] = Encrypt.EncryptString(password, "!=INCT=!");
+
+                Properties.Settings.Default.Passwords = DictionaryExtension.stringDictionaryToString(dict);
+                Properties.Settings.Default.Save();
+            }
+        }
+
+        /// <summary>
         /// Returns the removed username, or null if none was saved; the settings are written to
         /// disk only when something was removed.
         /// </summary>

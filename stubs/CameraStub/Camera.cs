@@ -104,7 +104,7 @@ namespace CameraStub
             thread.Start();
         }
 
-        public byte[] searchReply()
+        private byte[] searchReply()
         {
             if (Chipset == Constants.ECameraChipset.Winbond)
             {

@@ -125,7 +125,7 @@ namespace GalteRo
         }
 
         /// <summary>
-        /// Lists the interfaces with their name, description, IPv4 address and list index.
+        /// Lists the interfaces with their name, description and IPv4 address.
         /// </summary>
         public List<Dictionary<string, object>> getNetworkInterfaces()
         {
@@ -136,7 +136,6 @@ namespace GalteRo
                 intDict.Add(Constants.NET_INT_PARAM_NAME, address.Item1.Name);
                 intDict.Add(Constants.NET_INT_PARAM_DESC, address.Item1.Description);
                 intDict.Add(Constants.NET_INT_PARAM_IP, address.Item2.Address);
-                intDict.Add(Constants.NET_INT_PARAM_INDEX, interfaces.Count);
                 interfaces.Add(intDict);
             }
 

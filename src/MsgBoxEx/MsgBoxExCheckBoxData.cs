@@ -17,7 +17,7 @@ namespace MsgBoxEx
 			{
 				if (value != isModified)
 				{
-					isModified = true;
+					isModified = value;
 					NotifyPropertyChanged();
 				}
 			}

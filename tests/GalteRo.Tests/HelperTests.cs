@@ -90,7 +90,7 @@ namespace GalteRo.Tests
             Assert.True(watched.IsModified);
 
             watched.IsModified = false;
-            Assert.True(watched.IsModified);
+            Assert.False(watched.IsModified);
         }
     }
 }

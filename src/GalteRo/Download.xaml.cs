@@ -114,6 +114,11 @@ namespace GalteRo
 					String fileName = components[components.Length - 1];
 					downloadFile(fileName, contentPath);
 				}
+				else
+				{
+					// parent link or no media file, continue with the next one
+					gotoNextNode();
+				}
 			}
 			else
 			{
@@ -123,8 +128,10 @@ namespace GalteRo
 					if (MessageBox.Show(this, manager.GetString("Box_Msg_Download_Incomplete"), manager.GetString("Box_Title_Error"),
 					MessageBoxButton.YesNo, MessageBoxImage.Hand) == MessageBoxResult.Yes)
 					{
-						// Retrying restarts the walk. Files whose local length already matches the
-						// server length are not rewritten.
+						// Retrying restarts the walk on fresh root nodes, so the folder listings are
+						// loaded anew and not added twice. Files whose local length already matches
+						// the server length are not rewritten.
+						downloadRoot = downloadRoot.Select(root => new TreeNode<String>(root.Value)).ToList();
 						loadingError = false;
 						currentNode = null;
 						gotoNextNode();
@@ -380,6 +387,8 @@ namespace GalteRo
 						// only download file if size has changed or not same
 						if(destinationFile.Length != lFileSize)
 						{
+							// drop the old content, a longer old file would keep its trailing bytes
+							destinationFile.SetLength(0);
 							do
 							{
 								bytesRead = responseStream.Read(buffer, 0, buffer.Length);
@@ -410,8 +419,8 @@ namespace GalteRo
 						}
 						responseStream.Close();
 						
-						// delete file if downloading has been cancelled
-						if (isCanceled)
+						// delete file if downloading has been cancelled before it was complete
+						if (isCanceled && bytesRead != 0)
 						{
 							deleteFile(filePath);
 						}
@@ -426,6 +435,10 @@ namespace GalteRo
 			}
 			catch (Exception)
 			{
+				if (destinationFile != null)
+				{
+					destinationFile.Close();
+				}
 				loadingError = true;
 			}
 		}
@@ -495,9 +508,10 @@ namespace GalteRo
 			String path = e.Argument as String;
 
 			// do synchrone call to camera
+			WebResponse response = null;
 			try
 			{
-				WebResponse response = NetworkManager.Instance.syncHttpRequest(path, Username, Password, 15000);
+				response = NetworkManager.Instance.syncHttpRequest(path, Username, Password, 15000);
 
 				if (response != null)
 				{
@@ -535,6 +549,10 @@ namespace GalteRo
 			}
 			catch (Exception)
 			{
+				if (response != null)
+				{
+					response.Close();
+				}
 				loadingError = true;
 			}
 		}

@@ -5,8 +5,10 @@ using System.Text;
 namespace GalteRo
 {
     /// <summary>
-    /// Symmetric encryption of the saved passwords. The AES key and IV are derived from the given
-    /// key text, and the cipher text is kept as Base64.
+    /// Encryption of the saved passwords with the Windows data protection of the current user, the
+    /// given key text added as entropy, so the key in the program alone can't decrypt them. The
+    /// cipher text is kept as Base64. Passwords saved before in the AES form, whose key and IV are
+    /// derived from the key text alone, are still read.
     /// </summary>
     public static class Encrypt
     {
@@ -14,12 +16,8 @@ namespace GalteRo
 
         public static string EncryptString(string text, string key)
         {
-            using (Aes aes = createAes(key))
-            using (ICryptoTransform encryptor = aes.CreateEncryptor())
-            {
-                byte[] plainBytes = Encoding.UTF8.GetBytes(text);
-                return Convert.ToBase64String(encryptor.TransformFinalBlock(plainBytes, 0, plainBytes.Length));
-            }
+            byte[] plainBytes = Encoding.UTF8.GetBytes(text);
+            return Convert.ToBase64String(ProtectedData.Protect(plainBytes, Encoding.UTF8.GetBytes(key), DataProtectionScope.CurrentUser));
         }
 
         /// <summary>
@@ -27,10 +25,19 @@ namespace GalteRo
         /// </summary>
         public static string DecryptString(string text, string key)
         {
+            byte[] cipherBytes = Convert.FromBase64String(text);
+            try
+            {
+                return Encoding.UTF8.GetString(ProtectedData.Unprotect(cipherBytes, Encoding.UTF8.GetBytes(key), DataProtectionScope.CurrentUser));
+            }
+            catch (CryptographicException)
+            {
+                // saved in the earlier AES form
+            }
+
             using (Aes aes = createAes(key))
             using (ICryptoTransform decryptor = aes.CreateDecryptor())
             {
-                byte[] cipherBytes = Convert.FromBase64String(text);
                 return Encoding.UTF8.GetString(decryptor.TransformFinalBlock(cipherBytes, 0, cipherBytes.Length));
             }
         }

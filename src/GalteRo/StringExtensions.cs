@@ -134,11 +134,11 @@ namespace GalteRo
 
         public static string PercentDecode(this string source)
         {
-            string decodedString = System.Uri.UnescapeDataString(source);
+            string decodedString = source;
             try
             {
-                // These replacements act on text that has already been unescaped, so "%252D" first
-                // becomes "%2D" and then "-".
+                // These replacements act on the escaped text before it is unescaped, so "%252D"
+                // becomes "%2D" and not "-".
                 decodedString = decodedString.Replace("%7E", "~")
                     .Replace("%27", "'")
                     .Replace("%2D", "-")
@@ -153,7 +153,7 @@ namespace GalteRo
             {
                 // Could not replace some escaped chars
             }
-            return decodedString;
+            return System.Uri.UnescapeDataString(decodedString);
         }
 
         /// <summary>

@@ -90,10 +90,10 @@ namespace GalteRo
         {
             string identifier;
             // Nothing happens without a "cam_id" entry. A push for an id that is still listed is
-            // ignored, which keeps one update per camera.
-            if (param.TryGetValue("cam_id", out identifier) && !this.hasActiveUpdate(identifier))
+            // ignored, which keeps one update per camera; the check is made under the lock.
+            lock (UpdateManager.syncRoot)
             {
-                lock (UpdateManager.syncRoot)
+                if (param.TryGetValue("cam_id", out identifier) && !this.hasActiveUpdate(identifier))
                 {
                     UpdateProcess updateProcess = new UpdateProcess(param);
                     // The entry is added and the handler attached before startUpdate runs. The
@@ -115,8 +115,11 @@ namespace GalteRo
         public bool hasActiveUpdate(string identifier)
         {
             // A null identifier counts as having no update.
-            if (identifier != null && UpdateManager.updateDict.ContainsKey(identifier))
-                return true;
+            lock (UpdateManager.syncRoot)
+            {
+                if (identifier != null && UpdateManager.updateDict.ContainsKey(identifier))
+                    return true;
+            }
             return false;
         }
 

@@ -323,6 +323,12 @@ namespace GalteRo
 
                     updateTicks += 1;
                 }
+
+                // the time limit was reached while the camera was still preparing or installing
+                if (updateTicks >= (5 * 60 * 30))
+                {
+                    worker.ReportProgress(0, (status == Constants.EUpdateStatus.Preparing) ? Constants.EUpdateStatus.PrepareError : Constants.EUpdateStatus.InstallError);
+                }
             }
             catch (Exception)
             {

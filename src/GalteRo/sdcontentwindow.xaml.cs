@@ -101,12 +101,13 @@ namespace GalteRo
             var cam_pwd = (String)DataManager.Instance.getCamObjectForKey("cam_pwd", camIdx);
 
             bool error = false;
+            WebResponse response = null;
 
             try
             {
                 // The 15 second limit applies to the request and is reused as the read timeout of
                 // the response stream.
-                WebResponse response = NetworkManager.Instance.syncHttpRequest(requestURL, cam_user, cam_pwd, 15000);
+                response = NetworkManager.Instance.syncHttpRequest(requestURL, cam_user, cam_pwd, 15000);
                 if (response != null)
                 {
                     System.IO.Stream responseStream = response.GetResponseStream();
@@ -143,6 +144,8 @@ namespace GalteRo
             }
             catch (Exception)
             {
+                if (response != null)
+                    response.Close();
                 error = true;
             }
             finally
@@ -400,7 +403,7 @@ namespace GalteRo
                     String[] subPath = SDPath.Split(new char[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
                     // Drops the last path segment: /sd/rec/a/ splits into sd, rec, a and becomes
                     // /sd/rec/.
-                    SDPath = SDPath.Replace(subPath[subPath.Length - 1] + "/", "");
+                    SDPath = SDPath.Substring(0, SDPath.Length - (subPath[subPath.Length - 1] + "/").Length);
                 }
                 loadSDContent();
             }
@@ -524,9 +527,9 @@ namespace GalteRo
         {
             if (e.Result != null && e.Result is Stream)
             {
+                System.IO.Stream stream = e.Result as Stream;
                 try
                 {
-                    System.IO.Stream stream = e.Result as Stream;
                     // stream to bitmap
                     BitmapImage image = new BitmapImage();
                     image.BeginInit();
@@ -540,6 +543,11 @@ namespace GalteRo
                 }
                 catch(Exception)
                 {}
+                finally
+                {
+                    // closing the response stream releases the connection
+                    stream.Close();
+                }
             }
         }
 
@@ -674,7 +682,7 @@ namespace GalteRo
             if (SDPath.CompareTo("/sd/") != 0)
             {
                 String[] subPath = SDPath.Split(new char[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
-                SDPath = SDPath.Replace(subPath[subPath.Length - 1] + "/", "");
+                SDPath = SDPath.Substring(0, SDPath.Length - (subPath[subPath.Length - 1] + "/").Length);
             }
             loadSDContent();
         }

@@ -49,11 +49,11 @@ namespace GalteRo
         }
 
         public event PropertyChangedEventHandler PropertyChanged;
-        protected void OnPropertyChanged(string porpName)
+        protected void OnPropertyChanged(string propertyName)
         {
             PropertyChangedEventHandler handler = PropertyChanged;
             if (handler != null)
-                handler(this, new PropertyChangedEventArgs(porpName));
+                handler(this, new PropertyChangedEventArgs(propertyName));
         }
     }
     #endregion

@@ -118,11 +118,11 @@ namespace GalteRo
                     char[] cBuffer = new char[256];
                     // Reads in 256-char chunks until Read returns 0, so the whole body is
                     // collected before parsing.
-                    int cReaded = sr.Read(cBuffer, 0, 256);
-                    while (cReaded > 0)
+                    int charsRead = sr.Read(cBuffer, 0, 256);
+                    while (charsRead > 0)
                     {
-                        strBuilder.Append(cBuffer, 0, cReaded);
-                        cReaded = sr.Read(cBuffer, 0, 256);
+                        strBuilder.Append(cBuffer, 0, charsRead);
+                        charsRead = sr.Read(cBuffer, 0, 256);
                     }
                     String responseText = strBuilder.ToString();
                     

@@ -364,7 +364,7 @@ namespace GalteRo
 			FileStream destinationFile = null; 
 			try
 			{
-				WebResponse response = NetworkManager.Instance.syncHttpRequest(fileURL, Username, Password, 15000);
+				WebResponse response = NetworkManager.Instance.syncHttpRequest(fileURL, Username, Password, Constants.HTTP_REQUEST_TIMEOUT);
 
 				if (response != null)
 				{
@@ -378,11 +378,11 @@ namespace GalteRo
 					using (Stream responseStream = response.GetResponseStream())
 					{
 						int bytesRead = 0;
-						byte[] buffer = new byte[2048];       // read 2 KBytes at a time
+						byte[] buffer = new byte[Constants.RECV_BUFFER_SIZE];       // read 2 KBytes at a time
 						// ContentLength is -1 when the server gives no length, which disables
 						// progress reporting.
 						lFileSize = response.ContentLength;
-						responseStream.ReadTimeout = 15000;
+						responseStream.ReadTimeout = Constants.HTTP_REQUEST_TIMEOUT;
 
 						// only download file if size has changed or not same
 						if(destinationFile.Length != lFileSize)
@@ -511,12 +511,12 @@ namespace GalteRo
 			WebResponse response = null;
 			try
 			{
-				response = NetworkManager.Instance.syncHttpRequest(path, Username, Password, 15000);
+				response = NetworkManager.Instance.syncHttpRequest(path, Username, Password, Constants.HTTP_REQUEST_TIMEOUT);
 
 				if (response != null)
 				{
 					var responseStream = response.GetResponseStream();
-					responseStream.ReadTimeout = 15000;
+					responseStream.ReadTimeout = Constants.HTTP_REQUEST_TIMEOUT;
 
 					// response stream
 					Encoding encode = System.Text.Encoding.GetEncoding("utf-8");

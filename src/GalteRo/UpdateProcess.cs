@@ -245,7 +245,7 @@ namespace GalteRo
             {
                 string updateInfoUrl = getUpdateInfoUrl();
 
-                WebResponse res = NetworkManager.Instance.syncHttpRequest(updateInfoUrl, user, pwd, 15000);
+                WebResponse res = NetworkManager.Instance.syncHttpRequest(updateInfoUrl, user, pwd, Constants.HTTP_REQUEST_TIMEOUT);
 
                 string resp = NetworkManager.Instance.readResponseStream(res.GetResponseStream());
                 if (resp == null)
@@ -265,7 +265,7 @@ namespace GalteRo
                 {
                     string remoteUpdateUrl = getRemoteUpdateUrl();
 
-                    res = NetworkManager.Instance.syncHttpRequest(remoteUpdateUrl, user, pwd, 15000);
+                    res = NetworkManager.Instance.syncHttpRequest(remoteUpdateUrl, user, pwd, Constants.HTTP_REQUEST_TIMEOUT);
                     resp = NetworkManager.Instance.readResponseStream(res.GetResponseStream());
                     // The camera reply is searched for the text 200 for acceptance; 219 is
                     // reported as Forbidden and ends the worker without polling.
@@ -295,7 +295,7 @@ namespace GalteRo
                     // covered by the modulo.
                     if (((updateTicks % 30) == 0) || (updateTicks == 0))
                     {
-                        res = NetworkManager.Instance.syncHttpRequest(updateInfoUrl, user, pwd, 15000);
+                        res = NetworkManager.Instance.syncHttpRequest(updateInfoUrl, user, pwd, Constants.HTTP_REQUEST_TIMEOUT);
                         resp = NetworkManager.Instance.readResponseStream(res.GetResponseStream());
                         if (resp == null)
                         {

@@ -107,11 +107,11 @@ namespace GalteRo
             {
                 // The 15 second limit applies to the request and is reused as the read timeout of
                 // the response stream.
-                response = NetworkManager.Instance.syncHttpRequest(requestURL, cam_user, cam_pwd, 15000);
+                response = NetworkManager.Instance.syncHttpRequest(requestURL, cam_user, cam_pwd, Constants.HTTP_REQUEST_TIMEOUT);
                 if (response != null)
                 {
                     System.IO.Stream responseStream = response.GetResponseStream();
-                    responseStream.ReadTimeout = 15000;
+                    responseStream.ReadTimeout = Constants.HTTP_REQUEST_TIMEOUT;
                     Encoding enc = Encoding.GetEncoding("utf-8");
                     var sr = new StreamReader(responseStream, enc);
                     var strBuilder = new StringBuilder();

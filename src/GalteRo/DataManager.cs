@@ -273,9 +273,8 @@ namespace GalteRo
             sb.Append(arrayBytes[2]);
             sb.Append(".");
             sb.Append(arrayBytes[3]);
-            string result = sb.ToString();
 
-            return result;
+            return sb.ToString();
         }
 
         /// <summary>
@@ -304,7 +303,7 @@ namespace GalteRo
                 string macAddrString = System.Text.Encoding.UTF8.GetString(macAddrData);
                 // This passes as soon as any single hex character appears in the 12 bytes; it does
                 // not check that all twelve are hex digits.
-                if(!Regex.Match(macAddrString, string.Format("[A-Fa-f0-9]"), RegexOptions.IgnoreCase).Success)
+                if(!Regex.Match(macAddrString, "[A-Fa-f0-9]", RegexOptions.IgnoreCase).Success)
                 {
                     return;
                 }
@@ -353,7 +352,7 @@ namespace GalteRo
 
                 if (camName.Length == 0)
                 {
-                    camName = string.Format("MELVARA VGA Series");
+                    camName = "MELVARA VGA Series";
                 }
 
                 newCamDict.Add("cam_name", camName);

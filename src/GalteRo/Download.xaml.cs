@@ -395,7 +395,7 @@ namespace GalteRo
 								iBytesReadCount += bytesRead;
 								if (lFileSize > 0)
 								{
-									int progressPercent = (int)(((double)iBytesReadCount / (double)lFileSize) * 100d);
+									int progressPercent = (int)(((double)iBytesReadCount / lFileSize) * 100d);
 									// Reports only when the whole percent rises, so at most about
 									// 100 updates per file, e.g. a 1 MB file read in 512 chunks.
 									if (progressPercent > percent)

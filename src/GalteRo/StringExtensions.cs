@@ -182,8 +182,7 @@ namespace GalteRo
             try
             {
                 // For example, "abc" becomes "YWJj".
-                string str = Convert.ToBase64String(Encoding.UTF8.GetBytes(source));
-                return str;
+                return Convert.ToBase64String(Encoding.UTF8.GetBytes(source));
             }
             catch (Exception)
             {
@@ -201,8 +200,7 @@ namespace GalteRo
                 // not show whether decoding happened.
                 byte[] decbuff = Convert.FromBase64String(strBase64);
                 //从base64编码的字节数组中得到新的字符串
-                string sEncoded = Encoding.UTF8.GetString(decbuff);
-                return sEncoded;
+                return Encoding.UTF8.GetString(decbuff);
             }
             catch (Exception)
             {

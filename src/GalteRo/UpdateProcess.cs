@@ -92,8 +92,7 @@ namespace GalteRo
             {
                 try
                 {
-                    string s_chipset = param["cam_chipset"];
-                    chipset = (Constants.ECameraChipset)Enum.Parse(typeof(Constants.ECameraChipset), s_chipset);
+                    chipset = (Constants.ECameraChipset)Enum.Parse(typeof(Constants.ECameraChipset), param["cam_chipset"]);
                 }
                 catch (Exception) { }
             }
@@ -181,7 +180,7 @@ namespace GalteRo
                     {
                         string updateState = "";
 
-                        Match m = Regex.Match(response, string.Format("(?<=state=\")[_a-zA-Z]*"),
+                        Match m = Regex.Match(response, "(?<=state=\")[_a-zA-Z]*",
                             RegexOptions.IgnoreCase);
 
                         if (m.Success)
@@ -236,10 +235,8 @@ namespace GalteRo
 
             Tuple<string, string, string, Constants.ECameraChipset> arg = (Tuple<string, string, string, Constants.ECameraChipset>)e.Argument;
 
-            string baseUrl = arg.Item1;
             string user = arg.Item2;
             string pwd = arg.Item3;
-            Constants.ECameraChipset chipset = arg.Item4;
 
             try
             {

@@ -164,7 +164,6 @@ namespace GalteRo
         {
             Tuple<bool, int> results = (Tuple<bool, int>)e.Result;
             bool error = results.Item1;
-            int camIdx = results.Item2;
 
             try
             {
